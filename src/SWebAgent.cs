@@ -964,9 +964,9 @@ namespace SolvaVo.Library.Web
                         }
                         else
                         {
-                            // The computed type is not stored on the input.
                             HtmlInputType type = GetInputType(ele);
                             HtmlInput inp = new HtmlInput();
+                            inp.TheInputType = type;
                             inp.Name = GetElementAttribute("name", ele);
                             inp.Value = GetElementAttribute("value", ele);
                             curForm.InputElements.Add(inp);

@@ -15,6 +15,8 @@ namespace SolvaVo.Library.Web.Tests
 			"<form name=\"login\" id=\"f1\" method=\"post\">\n" +
 			"<input type=\"text\" name=\"user\" value=\"u1\">\n" +
 			"<input type=\"hidden\" name=\"token\" value=\"t1\">\n" +
+			"<input type=\"password\" name=\"pw\" value=\"p1\"><input type=\"checkbox\" name=\"keep\" value=\"y\">\n" +
+			"<input type=\"submit\" name=\"go\" value=\"Go\">\n" +
 			"<input type=\"radio\" name=\"r\" value=\"a\"><input type=\"radio\" name=\"r\" value=\"b\">\n" +
 			"<select name=\"s\"><option value=\"1\">One</option><option value=\"2\">Two</option></select>\n" +
 			"</form>\n" +
@@ -36,7 +38,10 @@ namespace SolvaVo.Library.Web.Tests
 
 			HtmlForm login = parser["login"];
 			Assert.Equal("f1", login.ID);
-			Assert.Equal(new[] { "user=u1", "token=t1" }, login.InputElements.Select(i => i.Name + "=" + i.Value));
+			Assert.Equal(new[] { "user=u1", "token=t1", "pw=p1", "keep=y", "go=Go" }, login.InputElements.Select(i => i.Name + "=" + i.Value));
+			Assert.Equal(
+				new[] { HtmlInputType.Text, HtmlInputType.Hidden, HtmlInputType.Password, HtmlInputType.CheckBox, HtmlInputType.Unknown },
+				login.InputElements.Select(i => i.TheInputType));
 			Assert.Equal("r", Assert.Single(login.RadioElements).Name);
 			Assert.Equal(new[] { "a", "b" }, login.RadioElements[0].Values);
 			HtmlSelect select = Assert.Single(login.SelectElements);
@@ -82,7 +87,7 @@ namespace SolvaVo.Library.Web.Tests
 			inputs["user"] = "me";
 			inputs["nothere"] = "x";
 
-			Assert.Equal(new[] { "user=me", "token=t1" }, inputs.Select(i => i.Name + "=" + i.Value));
+			Assert.Equal(new[] { "user=me", "token=t1", "pw=p1", "keep=y", "go=Go" }, inputs.Select(i => i.Name + "=" + i.Value));
 		}
 	}
 }
