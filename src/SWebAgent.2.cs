@@ -158,10 +158,9 @@ namespace SolvaVo.Library.Web
 			newReq.CookieContainer = _TheCookies;
 			newReq.UserAgent = _UserAgent;
 			newReq.Accept = _Accept;
-			// The Referer is the previous request's URI, URL-encoded with the current encoding;
-			// there is none on the first request.
+			// The Referer is the previous request's URI; there is none on the first request.
 			if (_Req != null)
-				newReq.Referer = HttpUtility.UrlEncode(_Req.RequestUri.ToString(), _TheEncoding);
+				newReq.Referer = _Req.RequestUri.AbsoluteUri;
 
 			// 프록시 설정.
 			if (_TheProxy != null)
@@ -318,9 +317,8 @@ namespace SolvaVo.Library.Web
 			}
 			else
 			{
-				// Everything after "fileName=" is taken, including any quotes or following
-				// parameters.
-				ai.Filename = disposition.Substring(indexOfFilename + "fileName=".Length);
+				// The value after "fileName=", up to the next parameter and without its quotes.
+				ai.Filename = disposition.Substring(indexOfFilename + "fileName=".Length).Split(';')[0].Trim().Trim('"');
 				// The response stays open; the caller owns this stream and must close it.
 				ai.AttatchmentStream = _Res.GetResponseStream();
 			}

@@ -82,7 +82,7 @@ namespace WebSite
 				else
 				{
 					res.ContentType = "application/octet-stream";
-					res.AddHeader("Content-Disposition", "attachment; filename=" + fileName);
+					res.AddHeader("Content-Disposition", "attachment; filename=\"" + fileName + "\"; filename*=UTF-8''" + fileName);
 					res.ContentLength64 = file.Length;
 				}
 

@@ -63,6 +63,7 @@ namespace SolvaVo.Library.Web.Tests
 			Assert.StartsWith("POST /login\r\n", echo);
 			Assert.Contains("\r\nContent-Type: application/x-www-form-urlencoded\r\n", echo);
 			Assert.Contains("\r\nCookie: page=login.html\r\n", echo);
+			Assert.Contains("\r\nReferer: " + Site + "login.html\r\n", echo);
 			Assert.EndsWith("\r\n\r\nuserid=kim+lee&token=a1b2c3&passwd=&remember=yes&go=Log+in&lang=en&site=mobile", echo);
 		}
 
