@@ -220,11 +220,14 @@ namespace SolvaVo.Library.Web
 
 				byte[] bytes = new byte[1024];
 				int num = 0;
+				// One decoder across the chunks keeps a character whose bytes straddle two chunks.
+				Decoder decoder = TheEncoding.GetDecoder();
+				char[] chars = new char[TheEncoding.GetMaxCharCount(1024)];
 
 				while ((num = fs.Read(bytes, 0, 1024)) > 0)
 				{
 					if (isFileUseStringAppend)
-						sb.Append(TheEncoding.GetString(bytes, 0, num));
+						sb.Append(chars, 0, decoder.GetChars(bytes, 0, num, chars, 0));
 					else
 						this.Buffer.Write(bytes, 0, num);
 				}
@@ -257,10 +260,8 @@ namespace SolvaVo.Library.Web
 			// footer included.
 			req.ContentLength = Buffer.Length;
 
-			Stream stream = req.GetRequestStream();
-			this.Buffer.WriteTo(stream);
-
-			stream.Close();
+			using (Stream stream = req.GetRequestStream())
+				this.Buffer.WriteTo(stream);
 		}
 
 		/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Xunit;
@@ -114,14 +115,21 @@ namespace SolvaVo.Library.Web.Tests
 		[Fact]
 		public void UploadsAndReadsKoreanInEucKr()
 		{
+			// One ASCII letter first, so a two-byte character straddles the file's 1024-byte chunks.
+			string text = "a" + string.Concat(Enumerable.Repeat("홍길동", 200));
+			string textFile = Path.GetTempFileName();
+			File.WriteAllBytes(textFile, Encoding.GetEncoding("euc-kr").GetBytes(text));
 			MultipartPost post = new MultipartPost("euc-kr");
 			post.AddItem("name", "홍길동");
+			post.AddFileItem("doc", textFile, "text/plain");
 
 			SWebAgent agent = new SWebAgent(Site + "upload", "euc-kr");
 			agent.ThePostHandler = post;
 			string echo = agent.SendRequestAndReadAllHtml();
 
 			Assert.Contains("name=\"name\"\r\n\r\n홍길동\r\n", echo);
+			Assert.Contains("Content-Type: text/plain\r\n\r\n" + text + "\r\n", echo);
+			File.Delete(textFile);
 		}
 
 		[Fact]
