@@ -276,16 +276,14 @@ namespace SolvaVo.Library.Web
                 ChangedSinceLastGetBytes = false;
 
                 req.ContentLength = ByteBuffer.Length;
-                Stream stm = req.GetRequestStream();  //gets the request stream
-                stm.Write(ByteBuffer, 0, ByteBuffer.Length); //write to the stream
-                stm.Close(); //close the request
+                using (Stream stm = req.GetRequestStream())  //gets the request stream; closed by using
+                    stm.Write(ByteBuffer, 0, ByteBuffer.Length); //write to the stream
             }
             else	//ChangedSinceLastGetBytes
             {
                 req.ContentLength = ByteBuffer.Length;
-                Stream stm = req.GetRequestStream();  //gets the request stream
-                stm.Write(ByteBuffer, 0, ByteBuffer.Length); //write to the stream
-                stm.Close(); //close the request
+                using (Stream stm = req.GetRequestStream())  //gets the request stream; closed by using
+                    stm.Write(ByteBuffer, 0, ByteBuffer.Length); //write to the stream
             }
         }
 
@@ -481,7 +479,7 @@ namespace SolvaVo.Library.Web
         private string GetNextTokenStateScript()
         {
             //useful for scripts
-            int state = 0; //0 = not in any, 1 = in single quote, 2 = in element, 3 = in double quotes, 4 = started reading comment, 5 = is in comment, 6 = is in comment and the last char was *
+            int state = 0; //0 = not in any, 1 = in single quote, 2 = in element, 3 = in double quotes, 4 = started reading comment, 5 = is in comment, 6 = is in comment and the last char was *, 7 = is in line comment
             StringBuilder res = new StringBuilder();
 
             for (; ReadingPosition < this.SourceText.Length; ReadingPosition++)
@@ -538,6 +536,8 @@ namespace SolvaVo.Library.Web
                         //not sure of being inside of comment yet
                         if (SourceText[ReadingPosition] == '*')
                             state = 5;
+                        else if (SourceText[ReadingPosition] == '/')
+                            state = 7;
                         else
                             state = 0;
                         res.Append(SourceText[ReadingPosition]);
@@ -551,8 +551,16 @@ namespace SolvaVo.Library.Web
                     case 6:
                         if (SourceText[ReadingPosition] == '/')
                             state = 0;
-                        else
-                            state = 4;
+                        else if (SourceText[ReadingPosition] != '*')
+                            state = 5;
+                        res.Append(SourceText[ReadingPosition]);
+                        break;
+                    case 7:
+                        //a line comment ends at the line's end, or where "</" ends the script
+                        if (SourceText[ReadingPosition] == '\n')
+                            state = 0;
+                        else if (SourceText[ReadingPosition] == '<' && ReadingPosition + 1 < SourceText.Length && SourceText[ReadingPosition + 1] == '/')
+                            state = 2;
                         res.Append(SourceText[ReadingPosition]);
                         break;
                 }
@@ -740,6 +748,9 @@ namespace SolvaVo.Library.Web
                             List.Add(curElement);
                         break;
                     case ElementKind.OptionStart:
+                        //An option left open ends here, as its end tag may be omitted.
+                        if (state == ParsingState.IsInOption && TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInOption))
+                            List.Add("</option>");
                         //Option can only be in Select so push if possible.
                         if (TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInSelect, ParsingState.IsInOption))
                             List.Add(curElement);
@@ -755,6 +766,8 @@ namespace SolvaVo.Library.Web
                             List.Add(curElement);
                         break;
                     case ElementKind.SelectEnd:
+                        if (state == ParsingState.IsInOption && TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInOption))
+                            List.Add("</option>");
                         if (TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInSelect))
                             List.Add(curElement);
                         break;
@@ -936,7 +949,7 @@ namespace SolvaVo.Library.Web
                         break;
 
                     case ElementKind.Input:
-                        if (GetElementAttribute("type", ele) == "radio")
+                        if (GetElementAttribute("type", ele).ToLower() == "radio")
                         {
                             //radio
                             string name = GetElementAttribute("name", ele);

@@ -52,6 +52,26 @@ namespace SolvaVo.Library.Web.Tests
 			Assert.Equal("q", Assert.Single(parser[1].InputElements).Name);
 		}
 
+		// A quote inside a script comment opens no string, and "</" still ends a line comment.
+		[Theory]
+		[InlineData("/* 2 * 3 isn't 6 */\nvar a;")]
+		[InlineData("// it's one\nvar a;")]
+		[InlineData("var a; // it's one")]
+		public void ScriptCommentsDoNotHideTheFormsAfterThem(string script)
+		{
+			HtmlFormParser parser = Parse("<html><body><script>" + script + "</script><form name=\"f\"><input type=\"text\" name=\"a\"></form></body></html>");
+
+			Assert.Equal("a", Assert.Single(Assert.Single(parser).InputElements).Name);
+		}
+
+		[Fact]
+		public void ReadsOptionsWhoseEndTagsAreOmitted()
+		{
+			HtmlFormParser parser = Parse("<html><body><form name=\"f\"><select name=\"s\"><option value=\"1\">One<option value=\"2\">Two</select></form></body></html>");
+
+			Assert.Equal(new[] { "1:One", "2:Two" }, parser[0].SelectElements[0].Options.Select(o => o.Value + ":" + o.Text));
+		}
+
 		[Fact]
 		public void KeepsUnclosedFormsAndFormsOutsideBodyOnlyWhenTolerant()
 		{
