@@ -90,8 +90,7 @@ namespace SolvaVo.Library.Web
 		public SWebAgent(string url)
 		{
 			// Only this constructor sets the UTF-8 default before navigating; the string and
-			// Encoding overloads assign their encoding after GoToNext, so the first request's
-			// Referer is encoded with whatever encoding was set before.
+			// Encoding overloads assign their encoding after GoToNext.
 			_TheEncoding = Encoding.UTF8;
 
 			GoToNext(url);
@@ -196,8 +195,7 @@ namespace SolvaVo.Library.Web
 		{
 			this.CommonTasksForGotoNext(url);
 
-			// The encoding is set after the request is built, so it applies to reading this
-			// response and to later Referers, not to this request's Referer.
+			// The encoding is set after the request is built; it applies to reading this response.
 			_TheEncoding = Encoding.GetEncoding(encodingName);
 		}
 
