@@ -1,1093 +1,340 @@
 using System;
-using System.Collections.Generic;
-using System.Text;
 using System.IO;
 using System.Net;
 using System.Web;
+using System.Text;
+using System.IO.Compression;
 
 namespace SolvaVo.Library.Web
 {
-    #region Struct - HtmlOption, HtmlSelect and HtmlForm definitions 
-    public struct HtmlOption
-    {
-        public string Value;
-        public string Text;
+	/// <summary>
+	/// 웹사이트에 정보를 요청하는 HTTP 클라이언트 에이전트입니다.
+	/// </summary>
+	public class SWebAgent
+	{
+		// 속성 디폴트 값을 지정합니다.
+		private string _UserAgent =
+			@"Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1; SV1; .NET CLR 2.0.50727)";
+		private string _AcceptLanguage = @"en-us";
+		private string _Accept = 
+			@"image/gif, image/x-xbitmap, image/jpeg, image/pjpeg, application/vnd.ms-excel, application/msword, application/x-shockwave-flash, */*";
+		private string _AcceptEncoding =
+			@"deflate, gzip, x-gzip, identity, *;q=0";
 
-        public override string ToString()
-        {
-            return String.Format("{0}({1})", Text, Value);
-        }
+		private HttpWebRequest _Req;
+		private CookieContainer _TheCookies;
+		private IPost _ThePostHandler;
+		private HttpWebResponse _Res;
+		private Encoding _TheEncoding;
+		protected WebProxy _TheProxy;
 
-    }
+		public CookieContainer TheCookies
+		{ get { return _TheCookies; } }
 
-    public struct HtmlSelect
-    {
-        public string Name;
-        public List<HtmlOption> Options;
+		public HttpWebRequest Req
+		{ get { return _Req; } }
 
-        public override string ToString()
-        {
-            return String.Format("{0}, {1} options", Name, Options.Count);
-        }
-
-    }
-
-    public struct HtmlForm
-    {
-        public string Name;
-        public string ID;
-        public HtmlInputCollection InputElements;
-        public List<HtmlRadio> RadioElements;
-        public List<HtmlSelect> SelectElements;
-
-        public override string ToString()
-        {
-            return String.Format("Name={0}, ID={1}", Name, ID);
-        }
-    }
-    #endregion
-    
-    public class StringPost:IPost
-    {
-        private StringBuilder Buffer;
-        private byte[] ByteBuffer;
-        private Encoding TheEncoding;
-        private bool ChangedSinceLastGetBytes = true;
-
-        private bool _UseJSon;
-        public int Length
-        {
-            get 
-            {
-                // Encodes lazily and caches the bytes; every mutation sets
-                // ChangedSinceLastGetBytes so the cache is rebuilt. Length is the encoded byte
-                // count, which can exceed the char count for multi-byte encodings.
-                if (ChangedSinceLastGetBytes)
-                {
-                    ByteBuffer = TheEncoding.GetBytes(Buffer.ToString());
-                    ChangedSinceLastGetBytes = false;
-                    return ByteBuffer.Length;
-                }
-                else
-                    return ByteBuffer.Length;
-             }
-        }
-
-        public string RawString
-        {
-            get
-            {
-                return Buffer.ToString();
-            }
-        }
-
-        public bool UseJSon
-        {
-            get
-            {
-                return _UseJSon;
-            }
-            set
-            {
-                // The prefix "jsondata={" is written into Buffer here, so switching modes after
-                // items exist would mix separators; the check forces Clear() first. Setting false
-                // on an empty buffer writes nothing.
-                if (Buffer.Length > 0)
-                    throw new InvalidOperationException("Cannot change this property when items already exist. Call Clear() first.");
-                _UseJSon = value;
-                if (value)
-                {
-                    Buffer.Append("jsondata={");
-                    ChangedSinceLastGetBytes = true;
-                }
-            }
-        }
-
-        public StringPost(Encoding enc)
-        {
-            TheEncoding = enc;
-            Buffer = new StringBuilder();
-        }
-
-        public StringPost(string encodingName)
-        {
-            TheEncoding = Encoding.GetEncoding(encodingName);
-            Buffer = new StringBuilder();
-        }
-
-        public StringPost()
-        {
-            TheEncoding = Encoding.UTF8;
-            Buffer = new StringBuilder();
-        }
-
-        public void AddItemRange(HtmlInputCollection inputs)
-        {
-            foreach (HtmlInput hi in inputs)
-                AddItem(hi.Name, hi.Value, true);
-        }
-
-        public void AddItem(string name)
-        {
-            AddItem(name, null, false);
-        }
-
-        /// <summary>
-        /// Add name & value
-        /// </summary>
-        /// <param name="input">input.Value </param>
-        public void AddItem(HtmlInput input)
-        {
-            AddItem(input.Name, input.Value, true);
-        }
-
-        /// <summary>
-        /// Add name & value
-        /// </summary>
-        /// <param name="sel">select element</param>
-        /// <param name="selectedOption">index of the option whose value is added</param>
-        public void AddItem(HtmlSelect sel, int selectedOption)
-        {
-            // Throws ArgumentOutOfRangeException when selectedOption is outside Options.
-            AddItem(sel.Name, sel.Options[selectedOption].Value, true);
-        }
-
-        /// <summary>
-        /// Add name & value
-        /// </summary>
-        /// <param name="radio">radio group</param>
-        /// <param name="selectedIndex">index of the value to be added</param>
-        public void AddItem(HtmlRadio radio, int selectedIndex)
-        {
-            AddItem(radio.Name, radio.Values[selectedIndex], true);
-        }
-
-        public void AddItem(string name, int value)
-        {
-            AddItem(name, value.ToString(), false);
-        }
-
-        /// <summary>
-        /// Add name & value
-        /// </summary>
-        /// <param name="name">name</param>
-        /// <param name="value">value</param>
-        public void AddItem(string name, string value)
-        {
-            AddItem(name, value, true);
-        }
-
-        public void AddRawItems(string items)
-        {
-            // Appended verbatim with no separator, so the caller supplies any '&' or ',' needed.
-            Buffer.Append(items);
-            ChangedSinceLastGetBytes = true;
-        }
-
-        /// <summary>
-        /// Add name & value
-        /// </summary>
-        /// <param name="name">name</param>
-        /// <param name="value">value</param>
-        /// <param name="useUrlEncode">Specifies if the value needs to be url-encoded</param>
-        public void AddItem(string name, string value, bool useUrlEncode)
-        {
-            //ignore if name is null or empty
-            if (name == null)
-                return;
-            if (name.Length == 0)
-                return;
-
-            ChangedSinceLastGetBytes = true;
-
-            // In form mode the '&' goes before every item except the first, giving a=1&b=2 with no
-            // leading or trailing separator.
-            if (Buffer.Length > 0)
-            {
-                if (_UseJSon)
-                {
-                    // Right after "jsondata={" the last char is '{', so the first JSON item gets
-                    // no comma; every later item is preceded by one. Example:
-                    // jsondata={"a":"1","b":"2".
-                    if (Buffer[Buffer.Length - 1] != '{')
-                        Buffer.Append(','); /* use comma instead */
-                }
-                else
-                    Buffer.Append('&'); /* always add the separator if there's already one item in the buffer, then added separator '&' */
-            }
-
-            if (_UseJSon)
-            {
-                Buffer.Append('"');
-                Buffer.Append(name);
-                Buffer.Append("\":");
-            }
-            else
-            {
-                Buffer.Append(name);
-                Buffer.Append('=');
-            }
-
-            // A null value writes "name=" in form mode and "name":"" in JSON mode; it is never
-            // url-encoded.
-            if (value == null)
-            {
-                if (_UseJSon)
-                    Buffer.Append("\"\"");
-                return;
-            }
-
-            if (_UseJSon)
-                Buffer.Append('"');
-
-            // In JSON mode the value is url-encoded inside the quotes, but the name is never
-            // encoded in either mode, so names must already be safe for the target format.
-            if (useUrlEncode)
-                Buffer.Append(HttpUtility.UrlEncode(value, TheEncoding));
-            else
-                Buffer.Append(value);
-
-            if(_UseJSon)
-                Buffer.Append('"');
-        }
-
-        /// <summary>
-        /// Write the content of this object to HttpWebRequest
-        /// </summary>
-        /// <param name="req">HttpWebRequest object to be written to</param>
-        public void WriteToRequestStream(HttpWebRequest req)
-        {
-            req.Method = "POST";
-            req.ContentType = "application/x-www-form-urlencoded";
-
-            if (_UseJSon)
-            {
-                // Closes the JSON object opened by UseJSon and appends a fixed "_" field. Because
-                // this mutates Buffer, calling this method twice on the same instance appends the
-                // suffix twice; call Clear() and set UseJSon again before reusing it.
-                Buffer.Append("}&_=0.856358549557");
-                ChangedSinceLastGetBytes = true;
-            }
-
-            //if the string hasn't been changed since GetTotalBytes, we could just use the converted bytes
-            if (ChangedSinceLastGetBytes)
-            {
-                ByteBuffer = TheEncoding.GetBytes(Buffer.ToString());
-                ChangedSinceLastGetBytes = false;
-
-                req.ContentLength = ByteBuffer.Length;
-                using (Stream stm = req.GetRequestStream())  //gets the request stream; closed by using
-                    stm.Write(ByteBuffer, 0, ByteBuffer.Length); //write to the stream
-            }
-            else	//ChangedSinceLastGetBytes
-            {
-                req.ContentLength = ByteBuffer.Length;
-                using (Stream stm = req.GetRequestStream())  //gets the request stream; closed by using
-                    stm.Write(ByteBuffer, 0, ByteBuffer.Length); //write to the stream
-            }
-        }
-
-        public void Clear()
-        {
-            // Clear keeps _UseJSon but also removes the "jsondata={" prefix, so in JSON mode
-            // UseJSon must be set again before adding items or the output lacks the opening.
-            Buffer.Length = 0;
-            ChangedSinceLastGetBytes = true;
-        }
-
-
-    }
-
-    /// <summary>
-    /// Provides an object which allows you to lex HTML content. It puts HtmlForm, which contains Name and 
-    /// Values (name-value pairs) into the collection.
-    /// </summary>
-    /// <example>
-    /// <![CDATA[
-    /// HtmlFormParser parser = new HtmlFormParser();
-    /// string content = "<html>...</html>";
-    /// parser.Parse(ref content);
-    /// ]]>
-    /// </example>
-    public class HtmlFormParser: IEnumerable<HtmlForm>
-    {
-        #region Declarations
-        private enum ElementKind
-        {
-            HtmlStart,
-            HtmlEnd,
-            BodyStart,
-            BodyEnd,
-            ScriptStart,
-            ScriptEnd,
-            StyleStart,
-            StyleEnd,
-            FormStart,
-            FormEnd,
-            Input,
-            UninterestingElement,
-            Text,
-            SelectStart,
-            SelectEnd,
-            OptionStart,
-            OptionEnd,
-            CommentStart,
-            CommentEnd
-        }
-
-        private enum ParsingState
-        {
-            IsInGarbage,
-            IsInHTML,
-            IsInBody,
-            IsInForm,
-            IsInScript,
-            IsInStyle,
-            IsInSelect,
-            IsInOption
-        }
-
-        /// <summary>
-        /// Stack with pop-to and conditional push helpers so mismatched closing tags do not corrupt
-        /// nesting. A close tag whose state is absent is ignored.
-        /// </summary>
-        private class ParsingStateStack : Stack<ParsingState>
-        {
-            public bool PopToStateIfItExists(ParsingState state)
-            {
-                if (Contains(state))
-                {
-                    // Pops every state above the target and then the target itself, so </form>
-                    // also closes an unclosed select or option inside it.
-                    while (Peek() != state)
-                        Pop();
-                    Pop();
-                    return true;
-                }
-                else
-                    return false;
-            }
-
-            public bool PushIfTheStateExists(ParsingState stateToFind, ParsingState stateToPush)
-            {
-                if (Contains(stateToFind))
-                {
-                    Push(stateToPush);
-                    return true;
-                }
-                return false;
-            }
-        }
-        #endregion
-
-        private ParsingStateStack TheParsingStateStack;
-        private HtmlForm[] _ParsedData;
-        public HtmlForm this[int index]
-        {
-            get 
-            {
-                if (_ParsedData == null)
-                    throw new ArgumentOutOfRangeException("index", "Parse() is yet to be invoked.");
-                // Negative indexes are not checked here; they fail on the array access instead.
-                if (index > _ParsedData.Length - 1)
-                    throw new ArgumentOutOfRangeException("index", "index should be 0 to " + (_ParsedData.Length - 1));
-
-                return _ParsedData[index];
-            }
-        }
-
-        public HtmlForm this[string formName]
-        {
-            get
-            {
-                if (_ParsedData == null)
-                    throw new ArgumentOutOfRangeException("index", "Parse() is yet to be invoked.");
-
-                foreach (HtmlForm frm in _ParsedData)
-                    if (frm.Name == formName)
-                        return frm;
-
-                // An unknown name returns a default HtmlForm whose Name, ID and lists are all
-                // null, rather than throwing.
-                return new HtmlForm();
-            }
-        }
-
-        public int FormCount
-        {
-            get 
-            {
-                if (_ParsedData == null)
-                    return 0;
-                return _ParsedData.Length;
-            }
-        }
-
-		public IEnumerator<HtmlForm> GetEnumerator()
+		public IPost ThePostHandler
 		{
-			// Throws NullReferenceException if Parse() has not run, unlike FormCount, which
-			// returns 0.
-			foreach(HtmlForm hf in _ParsedData)
-				yield return hf;
+			get { return _ThePostHandler; }
+			set { _ThePostHandler = value;}
 		}
 
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-        {
-            return this.GetEnumerator();
-        }
+		public HttpWebResponse Res
+		{ get { return _Res; } }
 
-        #region Internal variables
-        char[] SourceText;
-        int ReadingPosition;
-        #endregion
+		public string UserAgent
+		{
+			get { return _UserAgent; }
+			set {_UserAgent = value;}
+		}
 
-        #region ctor
-        /// <summary>
-        /// Constructor
-        /// </summary>
-        public HtmlFormParser() { }
+		public string AcceptLanguage
+		{
+			get { return _AcceptLanguage; }
+			set { _AcceptLanguage = value; }
+		}
 
-        private bool _TolerateStupidity;
-        public bool TolerateStupidity
-        {
-            get { return _TolerateStupidity; }
-            set { _TolerateStupidity = value; }
-        }
+		public string Accept
+		{
+			get { return _Accept; }
+			set { _Accept = value; }
+		}
 
-        public HtmlFormParser(ref string htmlToParse, bool tolerateStupidity)
-        {
-            _TolerateStupidity = tolerateStupidity;
-            this.Parse(ref htmlToParse);
-        }
-        #endregion
+		public string AcceptEncoding
+		{
+			get { return _AcceptEncoding; }
+			set { _AcceptEncoding = value; }
+		}
 
-        #region Element capturing methods
-        private string GetNextToken()
-        {
-            // The stack is never empty during parsing because Parse pushes IsInGarbage first and
-            // the helpers only pop a state that exists above it.
-            ParsingState state = TheParsingStateStack.Peek();
-            switch(state)
-            {
-                case ParsingState.IsInScript:
-                    return GetNextTokenStateScript();
-                default:
-                    return GetNextTokenStateElse();
-            }
-        }
+		public WebProxy TheProxy
+		{
+			get { return _TheProxy; }
+			set
+			{
+				// A request already built picks up the new proxy at once; later requests copy
+				// _TheProxy when they are created.
+				if (_Req != null)
+					_Req.Proxy = value;
 
-        private string GetNextTokenStateScript()
-        {
-            //useful for scripts
-            int state = 0; //0 = not in any, 1 = in single quote, 2 = in element, 3 = in double quotes, 4 = started reading comment, 5 = is in comment, 6 = is in comment and the last char was *, 7 = is in line comment
-            StringBuilder res = new StringBuilder();
+				_TheProxy = value;
+			}
+		}
 
-            for (; ReadingPosition < this.SourceText.Length; ReadingPosition++)
-            {
-                switch (state)
-                {
-                    case 0:
-                        if (SourceText[ReadingPosition] == '<')
-                            state = 2;
-                        else if (SourceText[ReadingPosition] == '\'')
-                            state = 1;
-                        else if (SourceText[ReadingPosition] == '"')
-                            state = 3;
-                        else if (SourceText[ReadingPosition] == '/')
-                            state = 4;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 1:
-                        if (SourceText[ReadingPosition] == '\'')
-                            state = 0;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 2:
-                        if (SourceText[ReadingPosition] == '/')
-                        {
-                            // Steps back onto '/' (the loop's ++ is skipped by return) and the
-                            // trimmed '<' is re-read as the start of the closing tag.
-                            ReadingPosition--;
-                            if (res.Length > 0)
-                                res.Length -= 1;
-                            return res.ToString();
-                        }
-                        else if (SourceText[ReadingPosition] == '\'')
-                        {
-                            state = 1;
-                            continue;
-                        }
-                        else if (SourceText[ReadingPosition] == '"')
-                        {
-                            state = 3;
-                            continue;
-                        }
-                        else
-                            state = 0;
+		#region 생성자
 
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 3:
-                        if (SourceText[ReadingPosition] == '"')
-                            state = 0;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 4:
-                        //not sure of being inside of comment yet
-                        if (SourceText[ReadingPosition] == '*')
-                            state = 5;
-                        else if (SourceText[ReadingPosition] == '/')
-                            state = 7;
-                        else
-                            state = 0;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 5:
-                        //looks being inside of comment
-                        if (SourceText[ReadingPosition] == '*')
-                            state = 6;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 6:
-                        if (SourceText[ReadingPosition] == '/')
-                            state = 0;
-                        else if (SourceText[ReadingPosition] != '*')
-                            state = 5;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 7:
-                        //a line comment ends at the line's end, or where "</" ends the script
-                        if (SourceText[ReadingPosition] == '\n')
-                            state = 0;
-                        else if (SourceText[ReadingPosition] == '<' && ReadingPosition + 1 < SourceText.Length && SourceText[ReadingPosition + 1] == '/')
-                            state = 2;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                }
-            }
+		/// <summary>
+		/// 웹 에이전트를 생성합니다.
+		/// </summary>
+		/// <param name="url">연결할 주소</param>
+		public SWebAgent(string url)
+		{
+			// Only this constructor sets the UTF-8 default before navigating; the string and
+			// Encoding overloads assign their encoding after GoToNext.
+			_TheEncoding = Encoding.UTF8;
 
-            if (res.Length == 0)
-                return null;
-            else
-                return res.ToString();
-        }
+			GoToNext(url);
+		}
 
-        /// <summary>
-        /// Returns either a run of text up to the next '&lt;' or one whole tag including '&gt;'.
-        /// Quotes inside a tag are honoured, so a '&gt;' inside an attribute value does not end it.
-        /// A "&lt;!--" tag runs to "--&gt;".
-        /// </summary>
-        private string GetNextTokenStateElse()
-        {
-            
-            //element capturing
-            int state = 0; //0 = not in any, 1 = not passed a start element, 2 = in element, 3 = in single quote, 4 = in double quotes, 5 = is in comment
-            StringBuilder res = new StringBuilder();
+		/// <summary>
+		/// 웹 에이전트를 생성합니다.
+		/// </summary>
+		/// <param name="url">연결할 주소</param>
+		/// <param name="encodingName">인코딩할 인코딩 문자열. 예(euc-kr)</param>
+		public SWebAgent(string url, string encodingName)
+		{
+			GoToNext(url, encodingName);
+		}
 
 
-            for (; ReadingPosition < this.SourceText.Length; ReadingPosition++)
-            {
-                switch (state)
-                {
-                    case 0:
-                        if (SourceText[ReadingPosition] == '<')
-                            state = 2;
-                        else
-                            state = 1;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 1:
-                        if (SourceText[ReadingPosition] == '<')
-                            return res.ToString();
+		public SWebAgent(string url, Encoding enc)
+		{
+			GoToNext(url, enc);
+		}
 
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 2:
-                        if (SourceText[ReadingPosition] == '>')
-                        {
-                            ReadingPosition++;
-                            res.Append('>');
-                            return res.ToString();
-                        }
-                        else if (SourceText[ReadingPosition] == '!')
-                        {
-                            //comment start?
-                            if (ReadingPosition + 2 < SourceText.Length &&
-                                SourceText[ReadingPosition + 1] == '-' &&
-                                SourceText[ReadingPosition + 2] == '-')
-                            {
-                                state = 5; //comment
-                                res.Append("!--");
-                            }
-                            // A lone '!' as in <!DOCTYPE is dropped from the token and the tag is
-                            // read as usual.
-                            continue;
-                        }
+		/// <summary>
+		/// 웹 에이전트를 생성합니다.
+		/// </summary>
+		/// <param name="enc">인코딩될 인코딩</param>
+		public SWebAgent(Encoding enc)
+		{
+			_TheEncoding = enc;
+		}
 
-                        else if (SourceText[ReadingPosition] == '\'')
-                            state = 3;
-                        else if (SourceText[ReadingPosition] == '"')
-                            state = 4;
+		/// <summary>
+		/// 웹 에이전트를 생성합니다.
+		/// </summary>
+		public SWebAgent()
+		{
+			_TheEncoding = Encoding.UTF8;
+		}
 
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 3: //in single quote
-                        if (SourceText[ReadingPosition] == '\'')
-                            state = 2;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 4: //in double quote
-                        if (SourceText[ReadingPosition] == '"')
-                            state = 2;
-                        res.Append(SourceText[ReadingPosition]);
-                        break;
-                    case 5: //return as a whole element.
-                        if (SourceText[ReadingPosition] == '-')
-                        {
-                            if (ReadingPosition + 2 < SourceText.Length &&
-                                SourceText[ReadingPosition + 1] == '-' &&
-                                SourceText[ReadingPosition + 2] == '>')
-                            {
-                                res.Append("-->");
-                                // Moves past "-->" because the return skips the loop increment.
-                                ReadingPosition += 3;
-                                return res.ToString();
-                            }
+		#endregion
 
-                        }
-                        else
-                            res.Append(SourceText[ReadingPosition]);
+		#region GoNext 계열 메서드
 
-                        break;
-                }
-            }
+		/// <summary>
+		/// Each navigation closes the previous response, drops any post handler and builds a fresh
+		/// request that shares one cookie container, so session cookies carry over between pages.
+		/// </summary>
+		void CommonTasksForGotoNext(string url)
+		{
+			// 현재 응답을 닫음.
+			if (_Res != null)
+				_Res.Close();
 
-            if (res.Length == 0)
-                return null;
-            else
-                return res.ToString();
+			// 포스트 핸들러는 매번 리셋.
+			_ThePostHandler = null;
 
-        }
-        #endregion
+			// 쿠키 처리.
+			if (_TheCookies == null)
+			{
+				_TheCookies = new CookieContainer();
+			}
 
-        #region element analyzing methods
+			// 요청 생성
+			HttpWebRequest newReq = (HttpWebRequest)WebRequest.Create(url);
+			newReq.CookieContainer = _TheCookies;
+			newReq.UserAgent = _UserAgent;
+			newReq.Accept = _Accept;
+			// The Referer is the previous request's URI; there is none on the first request.
+			if (_Req != null)
+				newReq.Referer = _Req.RequestUri.AbsoluteUri;
 
-        //return strings of only about form, input, <script>, <body>, <html>
-        private string[] GetUsefulElements()
-        {
-            List<String> List = new List<string>();
+			// 프록시 설정.
+			if (_TheProxy != null)
+			{
+				newReq.Proxy = _TheProxy;
+			}
 
-            string curElement;
-            while ((curElement = GetNextToken()) != null)
-            {
-                if (IsComment(curElement))
-                    continue;
+			// 헤더 처리.
+			newReq.Headers.Add("Accept-Language", _AcceptLanguage);
+			newReq.Headers.Add("accept-encoding", _AcceptEncoding);
 
-                ParsingState state= TheParsingStateStack.Peek();
+			// 연결 유지
+			newReq.KeepAlive = true;
 
-                if (IsEmptyElement(curElement))
-                {
-                    // Whitespace right after a script start ends script state, presumably so that
-                    // an empty script is not treated as the script body.
-                    if (state == ParsingState.IsInScript)
-                            TheParsingStateStack.Pop();
-                    continue;
-                }
+			// 요청 오브젝트를 멤버변수에 넣는다.
+			_Req = newReq;
+		}
 
-                ElementKind kind = GetElementKind(curElement);
+		/// <summary>
+		/// 지정된 주소로 이동합니다.
+		/// </summary>
+		/// <param name="url">이동할 주소.</param>
+		public void GoToNext(string url)
+		{
+			this.CommonTasksForGotoNext(url);
+		}
 
-                // Everything inside <style> is dropped except its closing tag.
-                if (state == ParsingState.IsInStyle && kind != ElementKind.StyleEnd)
-                    continue; //nothing should be parsed in style
+		/// <summary>
+		/// 주어진 인코딩 문자열을 이용하여 이동합니다.
+		/// </summary>
+		/// <param name="url">이동할 주소</param>
+		public void GoToNext(string url, string encodingName)
+		{
+			this.CommonTasksForGotoNext(url);
 
-                switch (kind)
-                {
-                    case ElementKind.ScriptStart:
-                        TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInHTML, ParsingState.IsInScript);
-                        break;
-                    case ElementKind.StyleEnd:
-                        //pop until < style >
-                        TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInStyle);
-                        break;
-                    case ElementKind.StyleStart:
-                        TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInHTML, ParsingState.IsInStyle);
-                        break;
-                    case ElementKind.BodyEnd:
-                        //pop until < body >
-                        TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInBody);
-                        break;
-                    case ElementKind.BodyStart:
-                        TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInHTML, ParsingState.IsInBody);
-                        break;
-                    case ElementKind.FormEnd:
-                        //pop until < form >
-                        if (TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInForm))
-                            List.Add(curElement);
-                        break;
-                    case ElementKind.FormStart:
-                        // In tolerant mode a <form> is accepted anywhere, even outside <body> or
-                        // <html>; otherwise only inside <body>.
-                        if (_TolerateStupidity)
-                        {
-                            TheParsingStateStack.Push(ParsingState.IsInForm);
-                            List.Add(curElement);
-                        }
-                        else if (TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInBody, ParsingState.IsInForm))
-                            //<form> will be accepted in <body> only. Everything out of <body> is garbage
-                            List.Add(curElement);
-                        break;
-                    case ElementKind.HtmlEnd:
-                        //pop until < html >
-                        TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInHTML);
-                        break;
-                    case ElementKind.HtmlStart:
-                        TheParsingStateStack.Push(ParsingState.IsInHTML);
-                        break;
-                    case ElementKind.Input:
-                        if(state == ParsingState.IsInForm)
-                            List.Add(curElement);
-                        break;
-                    case ElementKind.OptionStart:
-                        //An option left open ends here, as its end tag may be omitted.
-                        if (state == ParsingState.IsInOption && TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInOption))
-                            List.Add("</option>");
-                        //Option can only be in Select so push if possible.
-                        if (TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInSelect, ParsingState.IsInOption))
-                            List.Add(curElement);
-                        break;
-                    case ElementKind.OptionEnd:
-                        //"Pop to Option" can also be the time end of the 'Form'
-                        if (TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInOption))
-                            List.Add(curElement);
-                        break;
-                    case ElementKind.SelectStart:
-                        //Select can only be in Form so push if possible.
-                        if (TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInForm, ParsingState.IsInSelect))
-                            List.Add(curElement);
-                        break;
-                    case ElementKind.SelectEnd:
-                        if (state == ParsingState.IsInOption && TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInOption))
-                            List.Add("</option>");
-                        if (TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInSelect))
-                            List.Add(curElement);
-                        break;
-                    case ElementKind.Text:
-                        // Text is kept only as option labels. Any text token in script state is
-                        // the script body, and it pops IsInScript, since the script reader stops
-                        // before "</".
-                        if (state == ParsingState.IsInOption)
-                            List.Add(curElement);
-                        else if (state == ParsingState.IsInScript)
-                            TheParsingStateStack.Pop();
-                        break;
-                }//switch
+			// The encoding is set after the request is built; it applies to reading this response.
+			_TheEncoding = Encoding.GetEncoding(encodingName);
+		}
 
-            }//while
+		/// <summary>
+		/// 주어진 인코딩을 이용하여 이동합니다.
+		/// </summary>
+		/// <param name="url">이동할 주소</param>
+		/// <param name="enc">인코딩할 인코딩</param>
+		public void GoToNext(string url, Encoding enc)
+		{
+			this.CommonTasksForGotoNext(url);
+			_TheEncoding = enc;
+		}
+		#endregion
 
-            return List.ToArray();
-        }
+		/// <summary>
+		/// 쿠키를 모두 제거합니다.
+		/// </summary>
+		public void ClearCookies()
+		{
+			// A new container only affects requests created after this call; the current _Req
+			// still holds the old one.
+			_TheCookies = new CookieContainer();
+		}
 
-        private bool IsComment(string element)
-        {
-            if (element.StartsWith("<!--") && element.EndsWith("-->"))
-                return true;
-            else
-                return false;
-        }
+		/// <summary>
+		/// Throws unless a GoToNext has run first. A post handler writes its body here, before
+		/// GetResponse, because the request stream must be written and closed before a response is
+		/// asked for.
+		/// </summary>
+		void CommonTasksForSendRequest()
+		{
+			// 우선 req 핸들을 확인한다.
+			if (_Req == null)
+			{
+				throw new ApplicationException("Go to a url first.");
+			}
 
-        private bool IsEmptyElement(string element)
-        {
-            foreach (char c in element)
-                switch (c)
-                {
-                    case '\t':
-                    case '\n':
-                    case '\r':
-                    case ' ':
-                        continue;
-                    default:
-                        return false;
-                }
-            return true;
-        }
+			// 포스팅 핸들러가 있으면
+			if (_ThePostHandler != null)
+			{
+				// 포스팅 핸들러가 쓰기.
+				_ThePostHandler.WriteToRequestStream(_Req);
+			}
+		}
 
-        /// <summary>
-        /// Tag name is the text between '&lt;' and the first space or '&gt;'. A tag with a tab or
-        /// newline before its attributes, or a self-closing "&lt;input/&gt;", yields an
-        /// unrecognised name.
-        /// </summary>
-        private ElementKind GetElementKind(string element)
-        {
-            if(!element.StartsWith("<") ||
-                !element.EndsWith(">"))
-                 return ElementKind.Text;
+		/// <summary>
+		/// 요청을 보내고 HTML을 문자열로 읽어들입니다.
+		/// </summary>
+		/// <returns>HTML문자열</returns>
+		public string SendRequestAndReadAllHtml()
+		{
+			this.CommonTasksForSendRequest();
+			_Res = (HttpWebResponse)_Req.GetResponse();
 
-            int p= element.IndexOf(' ');
-            string tmp;
-            if (p < 0)
-                tmp = element.Substring(1, element.Length - 2).ToLower();
-            else
-                tmp = element.Substring(1, p - 1).ToLower();
+			// ContentEncoding is empty rather than null when the header is missing, so ToLower is
+			// fine; gzip is checked before deflate.
+			string resContentEncoding = _Res.ContentEncoding.ToLower();
 
-            switch (tmp)
-            {
-                case "/body": return ElementKind.BodyEnd;
-                case "body": return ElementKind.BodyStart;
-                case "/form": return ElementKind.FormEnd;
-                case "form": return ElementKind.FormStart;
-                case "/html": return ElementKind.HtmlEnd;
-                case "html": return ElementKind.HtmlStart;
-                case "input": return ElementKind.Input;
-                case "/script": return ElementKind.ScriptEnd;
-                case "script": return ElementKind.ScriptStart;
-                case "/style": return ElementKind.StyleEnd;
-                case "style": return ElementKind.StyleStart;
-                case "select": return ElementKind.SelectStart;
-                case "/select": return ElementKind.SelectEnd;
-                case "option": return ElementKind.OptionStart;
-                case "/option": return ElementKind.OptionEnd;
-                default: return ElementKind.UninterestingElement;
-            }
-        }
+			Stream srm = _Res.GetResponseStream();
+			StreamReader sr = null;
+			GZipStream gzs;
+			DeflateStream ds;
 
-        #endregion
+			if (resContentEncoding.Contains("gzip"))
+			{
+				gzs = new GZipStream(srm, CompressionMode.Decompress);
+				sr = new StreamReader(gzs, _TheEncoding);
+			}
+			else if (resContentEncoding.Contains("deflate"))
+			{
+				ds = new DeflateStream(srm, CompressionMode.Decompress);
+				sr = new StreamReader(ds,_TheEncoding);
+			}
+			else
+			{
+				sr = new StreamReader(srm, _TheEncoding);
+			}
+			
+			string returnString = sr.ReadToEnd();
 
-        #region Parse methods and funcs for it.
-        /// <summary>
-        /// Parses a string content of HTML.
-        /// </summary>
-        /// <param name="htmlToParse">String to be analyzed</param>
-        public void Parse(ref string htmlToParse)
-        {
-            Parse(ref htmlToParse, null);
-        }
-        /// <summary>
-        /// Parses a string content of HTML.
-        /// </summary>
-        /// <param name="htmlToParse">String to be analyzed</param>
-        public void Parse(ref string htmlToParse, string dumpFilename)
-        {
-            // Resets all reader state so one parser can be reused for several documents.
-            SourceText = htmlToParse.ToCharArray();
-            this.ReadingPosition = 0;
-            TheParsingStateStack = new ParsingStateStack();
-            //just put something into Stack
-            TheParsingStateStack.Push(ParsingState.IsInGarbage);
-            string[] htmlElements = GetUsefulElements();
+			sr.Close();
+			srm.Close();
+			_Res.Close();
 
-            if (dumpFilename != null)
-            {
-                //dump for debugging
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(dumpFilename);
-                foreach (string ele in htmlElements)
-                    sw.WriteLine(ele);
-                sw.Close();
-            }
+			return returnString;
+		}
 
-            List<HtmlForm> FormList = new List<HtmlForm>();
-            HtmlForm curForm = new HtmlForm();
-            HtmlSelect curSelect = new HtmlSelect();
-            HtmlOption curOption = new HtmlOption();
+		/// <summary>
+		/// 요청을 보내고, 첨부파일을 스트림으로 변환합니다.
+		/// </summary>
+		/// <returns>첨부파일 정보</returns>
+		public AttatchmentInfo SendRequestAndDownloadFile()
+		{
+			this.CommonTasksForSendRequest();
+			AttatchmentInfo ai = new AttatchmentInfo();
 
-            //get data
-            foreach (string ele in htmlElements)
-            {
-                ElementKind kind = GetElementKind(ele);
-                switch (kind)
-                {
-                    case ElementKind.FormStart:
-                        // In tolerant mode a form that was never closed is saved when the next
-                        // form starts; InputElements is non-null only while a form is open.
-                        if (_TolerateStupidity && curForm.InputElements != null)
-                            FormList.Add(curForm);
+			_Res = (HttpWebResponse)_Req.GetResponse();
 
-                        curForm = new HtmlForm();
-                        curForm.Name = GetElementAttribute("name", ele);
-                        curForm.ID = GetElementAttribute("id", ele);
-                        curForm.InputElements = new HtmlInputCollection();
+			// 파일 길이 받아오기.
+			ai.FileSize = this._Res.ContentLength;
 
-                        //may have radio buttons
-                        curForm.RadioElements = new List<HtmlRadio>();
+			string disposition = _Res.Headers["Content-Disposition"];
+			int indexOfFilename = 0;
+			// The match ignores case, so "filename=" also matches; an absent header gives -1.
+			indexOfFilename = disposition == null ? -1 : disposition.IndexOf("fileName=", StringComparison.CurrentCultureIgnoreCase);
 
-                        curForm.SelectElements = new List<HtmlSelect>();
+			// With no filename the response is closed at once and FileSize is set to -1,
+			// overriding the Content-Length read above.
+			if (indexOfFilename < 0)
+			{
+				ai.Filename = string.Empty;
+				ai.FileSize = -1;
+				ai.AttatchmentStream = null;
 
-                        break;
-                    case ElementKind.FormEnd:
+				_Res.Close();
+			}
+			else
+			{
+				// The value after "fileName=", up to the next parameter and without its quotes.
+				ai.Filename = disposition.Substring(indexOfFilename + "fileName=".Length).Split(';')[0].Trim().Trim('"');
+				// The response stays open; the caller owns this stream and must close it.
+				ai.AttatchmentStream = _Res.GetResponseStream();
+			}
 
-                        FormList.Add(curForm);
-                        //tell it is ended
-                        curForm.InputElements = null;
+			
+			return ai;
+		}
 
-                        break;
 
-                    case ElementKind.SelectStart:
-                        curSelect = new HtmlSelect();
-                        curSelect.Name = GetElementAttribute("name", ele);
-                        curSelect.Options = new List<HtmlOption>();
-                        break;
-
-                    case ElementKind.SelectEnd:
-                        // Throws NullReferenceException for a select outside any form, as
-                        // SelectElements is null then. This cannot happen with the filter above,
-                        // which keeps a select only when it is inside a form.
-                        curForm.SelectElements.Add(curSelect);
-                        break;
-
-                    case ElementKind.OptionStart:
-                        curOption = new HtmlOption();
-                        curOption.Value = GetElementAttribute("value", ele);
-                        break;
-
-                    case ElementKind.OptionEnd:
-                        curSelect.Options.Add(curOption);
-                        break;
-
-                    case ElementKind.Text:
-                        // Text tokens reach here only inside options, so this sets the label of
-                        // the current option.
-                        curOption.Text = ele;
-                        break;
-
-                    case ElementKind.Input:
-                        if (GetElementAttribute("type", ele).ToLower() == "radio")
-                        {
-                            //radio
-                            string name = GetElementAttribute("name", ele);
-                            string value = GetElementAttribute("value", ele);
-                            bool found = false;
-                            foreach (HtmlRadio hr in curForm.RadioElements)
-                            {
-                                if (hr.Name == name)
-                                {
-                                    // HtmlRadio entries are matched by name, so all radio inputs
-                                    // sharing a name form one group in document order.
-                                    hr.Values.Add(value);
-                                    found = true;
-                                    break;
-                                }
-                            }
-                            if (!found)
-                            {
-                                HtmlRadio rad = new HtmlRadio();
-                                rad.Name = name;
-                                rad.Values = new List<string>();
-                                rad.Values.Add(value);
-                                curForm.RadioElements.Add(rad);
-                            }
-                        }
-                        else
-                        {
-                            HtmlInputType type = GetInputType(ele);
-                            HtmlInput inp = new HtmlInput();
-                            inp.TheInputType = type;
-                            inp.Name = GetElementAttribute("name", ele);
-                            inp.Value = GetElementAttribute("value", ele);
-                            curForm.InputElements.Add(inp);
-                        }
-                        break;
-                }
-            }//foreach ( string ele in htmlElements )
-
-            //a form left unclosed is kept as well
-            if (_TolerateStupidity && curForm.InputElements != null)
-                FormList.Add(curForm);
-
-            _ParsedData = FormList.ToArray();
-        }//private void Parse(string htmlToParse)
-
-        /// <summary>
-        /// Returns an empty string when the attribute is absent. The search is case-insensitive,
-        /// but the value keeps its original case. Matching is by prefix, so looking up "name" can
-        /// also hit an attribute such as "namex".
-        /// </summary>
-        private string GetElementAttribute(string attributeName, string ele)
-        {
-            StringBuilder buf = new StringBuilder();
-            string lele = ele.ToLower();
-            int p = 0;
-
-            attributeName = attributeName.ToLower();
-
-            //find attribute
-            p = lele.IndexOf(" " + attributeName);
-            if (p < 0)
-                p = lele.IndexOf("\t" + attributeName);
-            if (p < 0)
-                p = lele.IndexOf("\r" + attributeName);
-            if (p < 0)
-                p = lele.IndexOf("\n" + attributeName);
-            // Position 0 is the '<' itself, so a match is only valid at p > 0.
-            if (p > 0)
-            {
-                bool hadEquals = false;
-                int valueStartPosition = 0;
-                //find starting point of the value
-                for (int i = p; i < ele.Length; i++)
-                {
-                    if (ele[i] == '=')
-                        hadEquals = true;
-                    else if (hadEquals && ele[i] != ' ')
-                    {
-                        valueStartPosition = i;
-                        break;
-                    }
-                }
-
-                // If there is no '=', valueStartPosition stays 0 and the value is read starting
-                // from the '<'.
-                if (ele[valueStartPosition] == '\"')
-                {
-                    for (int i = valueStartPosition + 1; i < lele.Length; i++)
-                    {
-                        if (ele[i] == '\"')
-                            break;
-                        buf.Append(ele[i]);
-                    }
-                }
-                else if (ele[valueStartPosition] == '\'')
-                {
-                    for (int i = valueStartPosition + 1; i < lele.Length; i++)
-                    {
-                        if (ele[i] == '\'')
-                            break;
-                        buf.Append(ele[i]);
-                    }
-                }
-                else
-                {
-                    // Unquoted values end at whitespace or '>'.
-                    for (int i = valueStartPosition; i < lele.Length; i++)
-                    {
-                        if (ele[i] == ' ' ||
-                            ele[i] == '\r' ||
-                            ele[i] == '\n' ||
-                            ele[i] == '\t' ||
-                            ele[i] == '>')
-                            break;
-                        buf.Append(ele[i]);
-                    }
-                }
-            }
-            return buf.ToString();
-        }
-
-        private HtmlInputType GetInputType(string ele)
-        {
-            string element_Type = this.GetElementAttribute("type", ele).ToLower();
-            switch (element_Type)
-            {
-                case "text":
-                    return HtmlInputType.Text;
-                case "checkbox":
-                    return HtmlInputType.CheckBox;
-                case "hidden":
-                    return HtmlInputType.Hidden;
-                case "password":
-                    return HtmlInputType.Password;
-            }
-            return HtmlInputType.Unknown;
-        }
-        #endregion
-
-    }//public class HtmlFormParser
+		/// <summary>
+		/// 요청을 보내고 소켓을 바로 닫습니다.
+		/// </summary>
+		public void SendRequestAndClose()
+		{
+			this.CommonTasksForSendRequest();
+			// The response is closed without reading it, so only side effects such as cookies are
+			// kept.
+			this._Req.GetResponse().Close();
+		}
+	}
 }
