@@ -723,9 +723,8 @@ namespace SolvaVo.Library.Web
                         }
                         else
                         {
-                            HtmlInputType type = GetInputType(ele);
                             HtmlInput inp = new HtmlInput();
-                            inp.TheInputType = type;
+                            inp.TheInputType = GetInputType(ele);
                             inp.Name = GetElementAttribute("name", ele);
                             inp.Value = GetElementAttribute("value", ele);
                             curForm.InputElements.Add(inp);

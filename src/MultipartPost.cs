@@ -30,8 +30,7 @@ namespace SolvaVo.Library.Web
 		{
 			get
 			{
-				string str = TheEncoding.GetString(Buffer.ToArray());
-				return str;
+				return TheEncoding.GetString(Buffer.ToArray());
 			}
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Web;
 using System.Text;
 using System.IO.Compression;
 
@@ -256,19 +255,15 @@ namespace SolvaVo.Library.Web
 			string resContentEncoding = _Res.ContentEncoding.ToLower();
 
 			Stream srm = _Res.GetResponseStream();
-			StreamReader sr = null;
-			GZipStream gzs;
-			DeflateStream ds;
+			StreamReader sr;
 
 			if (resContentEncoding.Contains("gzip"))
 			{
-				gzs = new GZipStream(srm, CompressionMode.Decompress);
-				sr = new StreamReader(gzs, _TheEncoding);
+				sr = new StreamReader(new GZipStream(srm, CompressionMode.Decompress), _TheEncoding);
 			}
 			else if (resContentEncoding.Contains("deflate"))
 			{
-				ds = new DeflateStream(srm, CompressionMode.Decompress);
-				sr = new StreamReader(ds,_TheEncoding);
+				sr = new StreamReader(new DeflateStream(srm, CompressionMode.Decompress), _TheEncoding);
 			}
 			else
 			{
@@ -299,9 +294,8 @@ namespace SolvaVo.Library.Web
 			ai.FileSize = this._Res.ContentLength;
 
 			string disposition = _Res.Headers["Content-Disposition"];
-			int indexOfFilename = 0;
 			// The match ignores case, so "filename=" also matches; an absent header gives -1.
-			indexOfFilename = disposition == null ? -1 : disposition.IndexOf("fileName=", StringComparison.CurrentCultureIgnoreCase);
+			int indexOfFilename = disposition == null ? -1 : disposition.IndexOf("fileName=", StringComparison.CurrentCultureIgnoreCase);
 
 			// With no filename the response is closed at once and FileSize is set to -1,
 			// overriding the Content-Length read above.
