@@ -218,17 +218,17 @@ namespace SolvaVo.Library.Web
 				FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
 				byte[] bytes = new byte[1024];
-				int num = 0;
+				int bytesRead = 0;
 				// One decoder across the chunks keeps a character whose bytes straddle two chunks.
 				Decoder decoder = TheEncoding.GetDecoder();
-				char[] chars = new char[TheEncoding.GetMaxCharCount(1024)];
+				char[] chars = new char[TheEncoding.GetMaxCharCount(bytes.Length)];
 
-				while ((num = fs.Read(bytes, 0, 1024)) > 0)
+				while ((bytesRead = fs.Read(bytes, 0, bytes.Length)) > 0)
 				{
 					if (isFileUseStringAppend)
-						sb.Append(chars, 0, decoder.GetChars(bytes, 0, num, chars, 0));
+						sb.Append(chars, 0, decoder.GetChars(bytes, 0, bytesRead, chars, 0));
 					else
-						this.Buffer.Write(bytes, 0, num);
+						this.Buffer.Write(bytes, 0, bytesRead);
 				}
 
 				fs.Close();
