@@ -421,7 +421,7 @@ namespace SolvaVo.Library.Web
         //return strings of only about form, input, <script>, <body>, <html>
         private string[] GetUsefulElements()
         {
-            List<String> List = new List<string>();
+            List<String> ElementList = new List<string>();
 
             string curElement;
             while ((curElement = GetNextToken()) != null)
@@ -468,7 +468,7 @@ namespace SolvaVo.Library.Web
                     case ElementKind.FormEnd:
                         //pop until < form >
                         if (TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInForm))
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         break;
                     case ElementKind.FormStart:
                         // In tolerant mode a <form> is accepted anywhere, even outside <body> or
@@ -476,11 +476,11 @@ namespace SolvaVo.Library.Web
                         if (_TolerateStupidity)
                         {
                             TheParsingStateStack.Push(ParsingState.IsInForm);
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         }
                         else if (TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInBody, ParsingState.IsInForm))
                             //<form> will be accepted in <body> only. Everything out of <body> is garbage
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         break;
                     case ElementKind.HtmlEnd:
                         //pop until < html >
@@ -491,38 +491,38 @@ namespace SolvaVo.Library.Web
                         break;
                     case ElementKind.Input:
                         if(state == ParsingState.IsInForm)
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         break;
                     case ElementKind.OptionStart:
                         //An option left open ends here, as its end tag may be omitted.
                         if (state == ParsingState.IsInOption && TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInOption))
-                            List.Add("</option>");
+                            ElementList.Add("</option>");
                         //Option can only be in Select so push if possible.
                         if (TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInSelect, ParsingState.IsInOption))
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         break;
                     case ElementKind.OptionEnd:
                         //"Pop to Option" can also be the time end of the 'Form'
                         if (TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInOption))
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         break;
                     case ElementKind.SelectStart:
                         //Select can only be in Form so push if possible.
                         if (TheParsingStateStack.PushIfTheStateExists(ParsingState.IsInForm, ParsingState.IsInSelect))
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         break;
                     case ElementKind.SelectEnd:
                         if (state == ParsingState.IsInOption && TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInOption))
-                            List.Add("</option>");
+                            ElementList.Add("</option>");
                         if (TheParsingStateStack.PopToStateIfItExists(ParsingState.IsInSelect))
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         break;
                     case ElementKind.Text:
                         // Text is kept only as option labels. Any text token in script state is
                         // the script body, and it pops IsInScript, since the script reader stops
                         // before "</".
                         if (state == ParsingState.IsInOption)
-                            List.Add(curElement);
+                            ElementList.Add(curElement);
                         else if (state == ParsingState.IsInScript)
                             TheParsingStateStack.Pop();
                         break;
@@ -530,7 +530,7 @@ namespace SolvaVo.Library.Web
 
             }//while
 
-            return List.ToArray();
+            return ElementList.ToArray();
         }
 
         private bool IsComment(string element)
@@ -569,13 +569,13 @@ namespace SolvaVo.Library.Web
                  return ElementKind.Text;
 
             int p= element.IndexOf(' ');
-            string tmp;
+            string tagName;
             if (p < 0)
-                tmp = element.Substring(1, element.Length - 2).ToLower();
+                tagName = element.Substring(1, element.Length - 2).ToLower();
             else
-                tmp = element.Substring(1, p - 1).ToLower();
+                tagName = element.Substring(1, p - 1).ToLower();
 
-            switch (tmp)
+            switch (tagName)
             {
                 case "/body": return ElementKind.BodyEnd;
                 case "body": return ElementKind.BodyStart;
@@ -818,8 +818,8 @@ namespace SolvaVo.Library.Web
 
         private HtmlInputType GetInputType(string ele)
         {
-            string element_Type = this.GetElementAttribute("type", ele).ToLower();
-            switch (element_Type)
+            string elementType = this.GetElementAttribute("type", ele).ToLower();
+            switch (elementType)
             {
                 case "text":
                     return HtmlInputType.Text;
